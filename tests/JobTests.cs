@@ -88,7 +88,7 @@ public class JobTests : IDisposable
     [Fact]
     public void Job1_NoJobSelected_OnlyLogsAndStillCreatesModule()
     {
-        Select(Picture);
+        Select(null);
         UI_Tool.M_instance.jobView.SelectedNode = null;
         var created = new SelfCalibration();
         Assert.Equal(string.Empty, created.Linkstring);
