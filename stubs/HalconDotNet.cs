@@ -75,19 +75,19 @@ namespace HalconDotNet
 
         public HImage(HImage image) : this(image.Width, image.Height)
         {
-            Pixels = (byte[])image.Pixels.Clone();
-            Domain = (bool[])image.Domain.Clone();
+            image.Pixels.CopyTo(Pixels, 0);
+            image.Domain.CopyTo(Domain, 0);
         }
 
         /// <summary>Reads a picture file as grey.</summary>
-        public HImage(string fileName)
+        public HImage(string fileName) : this(new Bitmap(fileName))
         {
-            using (var bitmap = new Bitmap(fileName))
+        }
+
+        HImage(Bitmap bitmap) : this(bitmap.Width, bitmap.Height)
+        {
+            using (bitmap)
             {
-                Width = bitmap.Width;
-                Height = bitmap.Height;
-                Domain = Enumerable.Repeat(true, Width * Height).ToArray();
-                Pixels = new byte[Width * Height];
                 for (int y = 0; y < Height; y++)
                     for (int x = 0; x < Width; x++)
                     {
