@@ -141,12 +141,12 @@ public class JobTests : IDisposable
     public void Job4_PickPrecisionMode_SetsParametersLogsAndReruns()
     {
         Open();
-        var modes = new[] { ("低精度", 1.0, 10.0), ("超高精度", 0.05, 0.0), ("高精度", 0.5, 1.0) };
+        var modes = new[] { (0, "低精度", 1.0, 10.0), (2, "超高精度", 0.05, 0.0), (1, "高精度", 0.5, 1.0) };
         string previous = "高精度";
         object status = null;
-        foreach (var (name, threshold, variance) in modes)
+        foreach (var (index, name, threshold, variance) in modes)
         {
-            Find<Controls.CComboBox>("cComboBox1").SelectedIndex = Array.IndexOf(new[] { "低精度", "高精度", "超高精度" }, name);
+            Find<Controls.CComboBox>("cComboBox1").SelectedIndex = index;
             Assert.Equal((name, threshold, variance), (module.SelectCalibration, module.inlierThreshold, module.principalPointVar));
             Assert.Contains("畸变标定-精度模式: " + previous + " -> " + name, log.ToString());
             // Each run stores the status anew.
