@@ -126,6 +126,8 @@ namespace ZenviNo
                     return false;
                 }
 
+                // Cleared first, so a failed fetch is not hidden by the previous run's image.
+                intputImage = null;
                 Getimage();
 
                 if (intputImage == null)
@@ -140,6 +142,7 @@ namespace ZenviNo
                             break;
                     }
 
+                    AddOutPutParam("模块运行状态", DataType.BOOL.ToString(), false);
                     return false;
                 }
 

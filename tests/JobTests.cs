@@ -126,7 +126,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job3_LinkToNonImage_FailsAndKeepsInputImage()
+    public void Job3_LinkToNonImage_FailsKeepsPreviewAndNextRunFails()
     {
         Open();
         module.ExeModule();
@@ -134,7 +134,9 @@ public class JobTests : IDisposable
         dialog.linkControls1.SelectLink("畸变标定.模块运行状态");
         Assert.Contains("[Red] 获取对象失败", output.ToString());
         Assert.Same(shown, dialog.hWindow_Final1.h_Image);
-        Assert.True(module.ExeModule());
+        // The earlier run's image and status must not pass for this one.
+        Assert.False(module.ExeModule());
+        Assert.Equal(false, Out("模块运行状态"));
     }
 
     [Fact]
