@@ -149,6 +149,7 @@ namespace ZenviNo
 
                 // Canny edges are split into line and circle pieces. Only pieces at least 60
                 // pixels long are kept as evidence of distortion.
+                m_Edges?.Dispose();
                 m_Edges = intputImage.EdgesSubPix("canny", 1, 20, 40);
                 HalconDotNet.HXLDCont segments = m_Edges.SegmentContoursXld("lines_circles", 5, 4, 2);
                 HalconDotNet.HXLDCont contours_split = segments.SelectShapeXld("contlength", "and", 60, 99999);
@@ -175,7 +176,12 @@ namespace ZenviNo
                 // to it removes the estimated distortion.
                 HalconDotNet.HCamPar CamParOut = campar_out.ChangeRadialDistortionCamPar("fixed", 0);
 
+                outputImage?.Dispose();
                 outputImage = intputImage.ChangeRadialDistortionImage(ROI, campar_out, CamParOut).CropDomain();
+                segments.Dispose();
+                contours_split.Dispose();
+                contours_final.Dispose();
+                ROI.Dispose();
 
                 if (outputImage != null && outputImage.IsInitialized())
                 {

@@ -10,12 +10,14 @@ namespace HalconDotNet
 {
     public class HXLDCont
     {
-        readonly List<PointF[]> contours;
+        List<PointF[]> contours;
 
         internal HXLDCont(List<PointF[]> contours)
         {
             this.contours = contours;
         }
+
+        public void Dispose() => contours = null;
 
         /// <summary>
         /// Splits each contour, smoothed over smoothCont points, at its point farthest from the

@@ -33,6 +33,8 @@ namespace HalconDotNet
 
         public void GenCircle(double row, double column, double radius) =>
             Contains = (r, c) => (r - row) * (r - row) + (c - column) * (c - column) <= radius * radius;
+
+        public void Dispose() => Contains = null;
     }
 
     /// <summary>Division model: undistorted u = d / (1 + Kappa |d|²), d = (pixel - centre) * Scale.</summary>
@@ -109,6 +111,12 @@ namespace HalconDotNet
         }
 
         public bool IsInitialized() => Pixels != null;
+
+        public void Dispose()
+        {
+            Pixels = null;
+            Domain = null;
+        }
 
         public void GetImageSize(out HTuple width, out HTuple height)
         {
