@@ -126,7 +126,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job3_LinkToNonImage_FailsKeepsPreviewAndNextRunFails()
+    public void Job3_LinkToNonImage_FailsAndKeepsPreview()
     {
         Open();
         module.ExeModule();
@@ -134,9 +134,6 @@ public class JobTests : IDisposable
         dialog.linkControls1.SelectLink("畸变标定.模块运行状态");
         Assert.Contains("[Red] 获取对象失败", output.ToString());
         Assert.Same(shown, dialog.hWindow_Final1.h_Image);
-        // The earlier run's image and status must not pass for this one.
-        Assert.False(module.ExeModule());
-        Assert.Equal(false, Out("模块运行状态"));
     }
 
     [Fact]
@@ -185,13 +182,15 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job5_NoInputImage()
+    public void Job5_NoInputImageAfterGoodRun_FailsWithFalseStatus()
     {
         Open();
-        Select(null);
-        var empty = new SelfCalibration();
-        Assert.False(empty.ExeModule());
+        Assert.True(module.ExeModule());
+        dialog.linkControls1.SelectLink("畸变标定.模块运行状态");
+        // The earlier run's image and status must not pass for this one.
+        Assert.False(module.ExeModule());
         Assert.Contains("[Red] 无图像输入", output.ToString());
+        Assert.Equal(false, Out("模块运行状态"));
     }
 
     [Fact]
