@@ -29,7 +29,7 @@ namespace ZenviNo
         /// Getimage or ExeModule fills them again.
         /// </summary>
         [NonSerialized]
-        private HalconDotNet.HImage intputImage;
+        private HalconDotNet.HImage inputImage;
 
         [NonSerialized]
         private HalconDotNet.HImage outputImage;
@@ -69,7 +69,7 @@ namespace ZenviNo
 
         /// <summary>
         /// Resolves Linkstring to a job output and stores it as the input image. Any failure,
-        /// including an output that is not an HImage, prints a red message and leaves intputImage
+        /// including an output that is not an HImage, prints a red message and leaves inputImage
         /// unchanged.
         /// </summary>
         public void Getimage()
@@ -84,7 +84,7 @@ namespace ZenviNo
                 }
                 DataType mt = UI_SelfCalibration.Instance.linkControls1.DataType;
                 obj = job.GeOutPutParamByName(Linkstring, mt);
-                this.intputImage = (HalconDotNet.HImage)obj;
+                this.inputImage = (HalconDotNet.HImage)obj;
 
                 if (UI_SelfCalibration.Instance.Visible)
                 {
@@ -92,7 +92,7 @@ namespace ZenviNo
                     // another job's image is not drawn into the shared dialog.
                     if (job.jobName == CJob.FindJobByName(UI_Tool.M_instance.jobView.SelectedNode.Text).jobName)
                     {
-                        UI_SelfCalibration.Instance.hWindow_Final1.HobjectToHimage(intputImage);
+                        UI_SelfCalibration.Instance.hWindow_Final1.HobjectToHimage(inputImage);
                     }
                 }
             }
@@ -127,10 +127,10 @@ namespace ZenviNo
                 }
 
                 // Cleared first, so a failed fetch is not hidden by the previous run's image.
-                intputImage = null;
+                inputImage = null;
                 Getimage();
 
-                if (intputImage == null)
+                if (inputImage == null)
                 {
                     switch (Machine.language)
                     {
@@ -150,14 +150,14 @@ namespace ZenviNo
                 // Canny edges are split into line and circle pieces. Only pieces at least 60
                 // pixels long are kept as evidence of distortion.
                 m_Edges?.Dispose();
-                m_Edges = intputImage.EdgesSubPix("canny", 1, 20, 40);
+                m_Edges = inputImage.EdgesSubPix("canny", 1, 20, 40);
                 HalconDotNet.HXLDCont segments = m_Edges.SegmentContoursXld("lines_circles", 5, 4, 2);
                 HalconDotNet.HXLDCont contours_split = segments.SelectShapeXld("contlength", "and", 60, 99999);
                 HalconDotNet.HXLDCont contours_final;
                 HalconDotNet.HRegion ROI;
                 HalconDotNet.HTuple width;
                 HalconDotNet.HTuple height;
-                intputImage.GetImageSize(out width, out height);
+                inputImage.GetImageSize(out width, out height);
                 HalconDotNet.HCamPar campar_out;
 
 
@@ -171,13 +171,13 @@ namespace ZenviNo
 
 
 
-                ROI = intputImage.GetDomain();
+                ROI = inputImage.GetDomain();
                 // This is the same camera with distortion coefficient 0. Mapping from campar_out
                 // to it removes the estimated distortion.
                 HalconDotNet.HCamPar CamParOut = campar_out.ChangeRadialDistortionCamPar("fixed", 0);
 
                 outputImage?.Dispose();
-                outputImage = intputImage.ChangeRadialDistortionImage(ROI, campar_out, CamParOut).CropDomain();
+                outputImage = inputImage.ChangeRadialDistortionImage(ROI, campar_out, CamParOut).CropDomain();
                 segments.Dispose();
                 contours_split.Dispose();
                 contours_final.Dispose();
