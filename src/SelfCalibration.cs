@@ -76,15 +76,12 @@ namespace ZenviNo
         {
             try
             {
-                object obj = new object();
                 CJob job = GetJoeName();
                 if (Linkstring != null)
                 {
                     Linkstring = Machine.TranslationStr(Linkstring);
                 }
-                DataType mt = UI_SelfCalibration.Instance.linkControls1.DataType;
-                obj = job.GeOutPutParamByName(Linkstring, mt);
-                this.inputImage = (HalconDotNet.HImage)obj;
+                this.inputImage = (HalconDotNet.HImage)job.GeOutPutParamByName(Linkstring, UI_SelfCalibration.Instance.linkControls1.DataType);
 
                 if (UI_SelfCalibration.Instance.Visible)
                 {
