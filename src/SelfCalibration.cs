@@ -155,13 +155,13 @@ namespace ZenviNo
                 HalconDotNet.HTuple width;
                 HalconDotNet.HTuple height;
                 inputImage.GetImageSize(out width, out height);
-                HalconDotNet.HCamPar campar_out;
+                HalconDotNet.HCamPar CamParIn;
 
 
                 // The fixed random seed 42 makes the fit repeatable for the same image. If the fit
                 // fails, HALCON throws and the catch below reports "not supported".
                 contours_final = contours_split.RadialDistortionSelfCalibration((int)width, (int)height, inlierThreshold, 42, "division", "variable", principalPointVar,
-                        out campar_out);
+                        out CamParIn);
 
 
 
@@ -169,12 +169,12 @@ namespace ZenviNo
 
 
                 ROI = inputImage.GetDomain();
-                // This is the same camera with distortion coefficient 0. Mapping from campar_out
+                // This is the same camera with distortion coefficient 0. Mapping from CamParIn
                 // to it removes the estimated distortion.
-                HalconDotNet.HCamPar CamParOut = campar_out.ChangeRadialDistortionCamPar("fixed", 0);
+                HalconDotNet.HCamPar CamParOut = CamParIn.ChangeRadialDistortionCamPar("fixed", 0);
 
                 outputImage?.Dispose();
-                outputImage = inputImage.ChangeRadialDistortionImage(ROI, campar_out, CamParOut).CropDomain();
+                outputImage = inputImage.ChangeRadialDistortionImage(ROI, CamParIn, CamParOut).CropDomain();
                 segments.Dispose();
                 contours_split.Dispose();
                 contours_final.Dispose();
