@@ -139,9 +139,9 @@ namespace ZenviNo
         {
             try
             {
-                string str = cComboBox1.TextStr;
+                string modeText = cComboBox1.TextStr;
 
-                if (selfcalibration.SelectCalibration != str) Log.SaveLog("畸变标定-精度模式", selfcalibration.SelectCalibration, str);
+                if (selfcalibration.SelectCalibration != modeText) Log.SaveLog("畸变标定-精度模式", selfcalibration.SelectCalibration, modeText);
 
 
                 // Switches on the index, not the text, because the English items differ from the
