@@ -14,7 +14,7 @@ using ZenviNo;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Each job of shared/JOBS.md as the platform (example/) joins it: a job selected in the job tree
+/// Each job the module offers, as the platform (example/) joins it: a job selected in the job tree
 /// with an image source module, the dialog and the module, the dialog shown.
 /// </summary>
 public class JobTests : IDisposable
